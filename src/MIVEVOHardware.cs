@@ -128,13 +128,13 @@ namespace CydaTro {
 
 
         /// <summary>
-        /// Gathers sensors of one GPU type into entries keyed by sensor name. NVIDIA is tried first
-        /// and AMD only when no entry has both temperature and load. The loop runs at most twice,
-        /// and null means neither type gave a complete entry.
+        /// Gathers sensors of one GPU type into entries keyed by device and sensor name. NVIDIA is
+        /// tried first and AMD only when no entry has both temperature and load. The loop runs at
+        /// most twice, and null means neither type gave a complete entry.
         /// </summary>
         public List<Dictionary<string, object>> GetGpuRunInfo() {
             try {
-                Dictionary<string, object> gpu = new Dictionary<string, object>();
+                Dictionary<(global::MIVEVOHardware.Hardware.IHardware hardware, string name), object> gpu = new Dictionary<(global::MIVEVOHardware.Hardware.IHardware hardware, string name), object>();
                 Dictionary<string, object> gpu_info = null;
                 List<Dictionary<string, object>> gpu_infos = new List<Dictionary<string, object>>();
                 global::MIVEVOHardware.Hardware.HardwareType hardware_type = global::MIVEVOHardware.Hardware.HardwareType.GpuNvidia;
@@ -155,30 +155,30 @@ namespace CydaTro {
                         {
                             if (q.SensorType == global::MIVEVOHardware.Hardware.SensorType.Temperature && q.Value.HasValue)
                             {
-                                if (gpu.ContainsKey(q.Name))
+                                if (gpu.ContainsKey((e, q.Name)))
                                 {
-                                    gpu_info = (gpu[q.Name] as Dictionary<string, object>);
+                                    gpu_info = (gpu[(e, q.Name)] as Dictionary<string, object>);
                                 }
                                 else
                                 {
                                     gpu_info = new Dictionary<string, object>();
-                                    gpu.Add(q.Name, gpu_info);
+                                    gpu.Add((e, q.Name), gpu_info);
                                 }
-                                // Add throws on a second temperature under the same name, and the
-                                // catch then makes the whole GPU read null.
+                                // Add throws on a second temperature under the same name in one
+                                // device, and the catch then makes the whole GPU read null.
                                 gpu_info.Add("temperature", q.Value.Value);
 
                             }
                             else if (q.SensorType == global::MIVEVOHardware.Hardware.SensorType.Load && q.Value.HasValue)
                             {
-                                if (gpu.ContainsKey(q.Name))
+                                if (gpu.ContainsKey((e, q.Name)))
                                 {
-                                    gpu_info = (gpu[q.Name] as Dictionary<string, object>);
+                                    gpu_info = (gpu[(e, q.Name)] as Dictionary<string, object>);
                                 }
                                 else
                                 {
                                     gpu_info = new Dictionary<string, object>();
-                                    gpu.Add(q.Name, gpu_info);
+                                    gpu.Add((e, q.Name), gpu_info);
                                 }
                                 gpu_info.Add("load", q.Value.Value);
                             }
@@ -209,14 +209,14 @@ namespace CydaTro {
                         }
                     }
 
-                    foreach (string pName in gpu.Keys)
+                    foreach (var pName in gpu.Keys)
                     {
                         gpu_info = (gpu[pName]) as Dictionary<string, object>;
                         // Partial entries, such as a name with only a load sensor, are dropped.
                         if (!gpu_info.ContainsKey("temperature")) continue;
                         if (!gpu_info.ContainsKey("load")) continue;
 
-                        gpu_info.Add("name", pName);
+                        gpu_info.Add("name", pName.name);
                         // 风扇转速有专门的一个风扇控制设备去检测 这里统一放到这里
                         gpu_info.Add("fan", fan_speed);
                         gpu_infos.Add(gpu_info);

@@ -28,7 +28,7 @@ namespace MIVEVOHardware.Hardware {
         /// A missing or unreadable sensors.json throws, as a sensor tree that can't be opened.
         /// </summary>
         public void Open() {
-            devices = Device.Load();
+            devices = Device.Load(new List<Device>());
         }
 
         public void Close() {
@@ -61,22 +61,31 @@ namespace MIVEVOHardware.Hardware {
         public List<Sensor> Sensors { get; set; } = new List<Sensor>();
         public List<Device> SubHardware { get; set; } = new List<Device>();
 
+        // How many devices of the same name and kind come before this one in the file.
+        private int occurrence;
+
         ISensor[] IHardware.Sensors { get { return Sensors.ToArray(); } }
         IHardware[] IHardware.SubHardware { get { return SubHardware.ToArray(); } }
 
-        public static List<Device> Load() {
+        /// <summary>
+        /// Adds every device of the file, sub-devices included, to all in file order.
+        /// </summary>
+        public static List<Device> Load(List<Device> all) {
             string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "sensors.json");
             var devices = JsonConvert.DeserializeObject<List<Device>>(File.ReadAllText(path));
-            devices.ForEach(e => e.SetOwner());
+            devices.ForEach(e => e.SetOwner(all));
             return devices;
         }
 
         /// <summary>
-        /// Takes the values of this device's sensors from the file as it is now. A device or
-        /// sensor that the file no longer names keeps its last value.
+        /// Takes the values of this device's sensors from the file as it is now, from the device
+        /// of the same name, kind and occurrence. A device or sensor that the file no longer names
+        /// keeps its last value.
         /// </summary>
         public void Update() {
-            Device fresh = Find(Load(), Name, HardwareType);
+            var all = new List<Device>();
+            Load(all);
+            Device fresh = all.FirstOrDefault(e => e.Name==Name&&e.HardwareType==HardwareType&&e.occurrence==occurrence);
             if(fresh==null) return;
             foreach(var e in Sensors) {
                 var sensor = fresh.Sensors.FirstOrDefault(q => q.Name==e.Name&&q.SensorType==e.SensorType);
@@ -88,18 +97,11 @@ namespace MIVEVOHardware.Hardware {
             visitor.VisitHardware(this);
         }
 
-        private void SetOwner() {
+        private void SetOwner(List<Device> all) {
+            occurrence = all.Count(e => e.Name==Name&&e.HardwareType==HardwareType);
+            all.Add(this);
             Sensors.ForEach(e => e.Hardware = this);
-            SubHardware.ForEach(e => e.SetOwner());
-        }
-
-        private static Device Find(List<Device> devices, string name, HardwareType type) {
-            foreach(var e in devices) {
-                if(e.Name==name&&e.HardwareType==type) return e;
-                Device sub = Find(e.SubHardware, name, type);
-                if(sub!=null) return sub;
-            }
-            return null;
+            SubHardware.ForEach(e => e.SetOwner(all));
         }
     }
 

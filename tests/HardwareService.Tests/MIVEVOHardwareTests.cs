@@ -68,6 +68,10 @@ namespace CydaTro.Tests {
             var gpu = hardware.GetGpuRunInfo().Single();
             Assert.Equal(new object[] { 70f, 90f, 1200f, "GPU Core", 40f }, gpu.Values);
             Assert.Equal(new[] { "temperature", "load", "clock", "name", "fan" }, gpu.Keys);
+
+            Write(Cpu(), Gpu, Device("GTX", "GpuNvidia", Sensor("GPU Core", "Temperature", "66"), Sensor("GPU Core", "Load", "77")));
+            hardware.Start();
+            Assert.Equal(new object[] { 52f, 66f }, hardware.GetGpuRunInfo().Select(e => e["temperature"]));
         }
 
         [Fact]
