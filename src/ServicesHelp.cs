@@ -42,18 +42,20 @@ namespace CydaTro {
             // Reads the service's image path from the registry and removes quotes. If arguments
             // follow the executable path, they stay in the path.
             string key = @"SYSTEM\CurrentControlSet\Services\"+ServiceName;
-            RegistryKey reg = Registry.LocalMachine.OpenSubKey(key);
-            // A missing service key or ImagePath throws here, and callers catch it.
-            string path = reg.GetValue("ImagePath").ToString();
-            FileInfo fileInfo = new FileInfo(path.Replace("\"", string.Empty));
-            return fileInfo.Directory.ToString();
+            using( RegistryKey reg = Registry.LocalMachine.OpenSubKey(key) ) {
+                // A missing service key or ImagePath throws here, and callers catch it.
+                string path = reg.GetValue("ImagePath").ToString();
+                FileInfo fileInfo = new FileInfo(path.Replace("\"", string.Empty));
+                return fileInfo.Directory.ToString();
+            }
         }
 
         //卸载服务
         public static bool UnInstall() {
             try {
+                LastException = null;
                 ServiceController service = GetService();
-                if( service==null ) return true;
+                if( service==null ) return LastException==null;
 
                 //先停止服务
                 if( service.Status!=ServiceControllerStatus.Stopped&&service.Status!=ServiceControllerStatus.StopPending ) {
@@ -122,6 +124,7 @@ namespace CydaTro {
                 return true;
             } catch( Exception e ) {
                 Console.WriteLine(e.Message);
+                LastException = e;
                 return false;
             }
         }
