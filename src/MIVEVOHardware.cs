@@ -3,14 +3,14 @@ using System;
 using System.Collections.Generic;
 using System.Management;
 using System.Threading;
-using MIVEVOHardware;
+using MIVEVOHardware.Hardware;
 namespace CydaTro {
     /// <summary>
     /// Wraps the sensor tree opened in Start. SystemData is locked by ReadRunData while every
     /// reader runs, and each reader returns null instead of throwing when a read fails.
     /// </summary>
-    public class MIVEVOHardware:global::CydaTro.Hardware {
-        private global::MIVEVOHardware.Hardware.Computer computer;
+    public class MIVEVOHardware:Hardware {
+        private Computer computer;
         /// <summary>
         /// Passes null and 1048576 to the base constructor unchanged. Their meaning is set by the
         /// base class.
@@ -25,7 +25,7 @@ namespace CydaTro {
         public override bool Start() {
             try {
                 Stop();
-                computer = new global::MIVEVOHardware.Hardware.Computer();
+                computer = new Computer();
                 computer.Open();
                 computer.CPUEnabled = true;
                 computer.GPUEnabled = true;
@@ -134,10 +134,10 @@ namespace CydaTro {
         /// </summary>
         public List<Dictionary<string, object>> GetGpuRunInfo() {
             try {
-                Dictionary<(global::MIVEVOHardware.Hardware.IHardware hardware, string name), object> gpu = new Dictionary<(global::MIVEVOHardware.Hardware.IHardware hardware, string name), object>();
+                Dictionary<(IHardware hardware, string name), object> gpu = new Dictionary<(IHardware hardware, string name), object>();
                 Dictionary<string, object> gpu_info = null;
                 List<Dictionary<string, object>> gpu_infos = new List<Dictionary<string, object>>();
-                global::MIVEVOHardware.Hardware.HardwareType hardware_type = global::MIVEVOHardware.Hardware.HardwareType.GpuNvidia;
+                HardwareType hardware_type = HardwareType.GpuNvidia;
                 // 风扇转速有专门的一个风扇控制设备去检测 这里统一放到这里
                 float fan_speed = 0;
 
@@ -153,7 +153,7 @@ namespace CydaTro {
                         e.Update();
                         foreach (var q in e.Sensors)
                         {
-                            if (q.SensorType == global::MIVEVOHardware.Hardware.SensorType.Temperature && q.Value.HasValue)
+                            if (q.SensorType == SensorType.Temperature && q.Value.HasValue)
                             {
                                 if (gpu.ContainsKey((e, q.Name)))
                                 {
@@ -169,7 +169,7 @@ namespace CydaTro {
                                 gpu_info.Add("temperature", q.Value.Value);
 
                             }
-                            else if (q.SensorType == global::MIVEVOHardware.Hardware.SensorType.Load && q.Value.HasValue)
+                            else if (q.SensorType == SensorType.Load && q.Value.HasValue)
                             {
                                 if (gpu.ContainsKey((e, q.Name)))
                                 {
@@ -182,13 +182,13 @@ namespace CydaTro {
                                 }
                                 gpu_info.Add("load", q.Value.Value);
                             }
-                            else if (q.Value.HasValue && q.SensorType == global::MIVEVOHardware.Hardware.SensorType.Control)
+                            else if (q.Value.HasValue && q.SensorType == SensorType.Control)
                             {
                                 // One fan value is shared by every GPU entry. If several Control
                                 // sensors exist, the last one read wins.
                                 fan_speed = q.Value.Value;
                             }
-                            else if (q.Value.HasValue && q.SensorType == global::MIVEVOHardware.Hardware.SensorType.Clock)
+                            else if (q.Value.HasValue && q.SensorType == SensorType.Clock)
                             {
                                 // Clock goes into whichever entry was touched most recently. If a
                                 // clock sensor comes before any temperature or load sensor,
@@ -227,13 +227,13 @@ namespace CydaTro {
                     {
                         return gpu_infos;
                     }
-                    else if (hardware_type == global::MIVEVOHardware.Hardware.HardwareType.GpuNvidia)
+                    else if (hardware_type == HardwareType.GpuNvidia)
                     {
                         // 再尝试获取AMD的
-                        hardware_type = global::MIVEVOHardware.Hardware.HardwareType.GpuAti;
+                        hardware_type = HardwareType.GpuAti;
                         continue;
                     }
-                    else if (hardware_type == global::MIVEVOHardware.Hardware.HardwareType.GpuAti)
+                    else if (hardware_type == HardwareType.GpuAti)
                     {
                         break;
                     }
@@ -254,11 +254,11 @@ namespace CydaTro {
             voltage = 0;
             try {
                 foreach(var e in computer.Hardware) {
-                    if(e.HardwareType!=global::MIVEVOHardware.Hardware.HardwareType.Mainboard) continue;
+                    if(e.HardwareType!=HardwareType.Mainboard) continue;
                     foreach(var i in e.SubHardware) {
                         i.Update();
                         foreach(var q in i.Sensors) {
-                            if(q.SensorType==global::MIVEVOHardware.Hardware.SensorType.Voltage&&q.Name.Trim().ToLower().IndexOf("core")>=0) {
+                            if(q.SensorType==SensorType.Voltage&&q.Name.Trim().ToLower().IndexOf("core")>=0) {
                                 if(q.Value.Value>voltage) {
                                     voltage = q.Value.Value;
                                 }
@@ -291,7 +291,7 @@ namespace CydaTro {
                 cpu_info.Add("name", "packge");
                 
                 foreach(var e in computer.Hardware) {
-                    if(e.HardwareType==global::MIVEVOHardware.Hardware.HardwareType.CPU) {
+                    if(e.HardwareType==HardwareType.CPU) {
                         e.Update();
                         foreach(var q in e.Sensors) {
                             // 保存核心名称
@@ -299,14 +299,14 @@ namespace CydaTro {
                                 cpuNames.Add(q.Name.Trim());
                             }
 
-                            if(q.SensorType==global::MIVEVOHardware.Hardware.SensorType.Clock&&q.Value.HasValue) {
+                            if(q.SensorType==SensorType.Clock&&q.Value.HasValue) {
                                 if(q.Name.IndexOf('#')<0) continue;
                                 if(pCpu_clock.ContainsKey(q.Name)) {
                                     pCpu_clock[q.Name] = q.Value.Value;
                                 } else {
                                     pCpu_clock.Add(q.Name, q.Value.Value);
                                 }
-                            } else if(q.SensorType==global::MIVEVOHardware.Hardware.SensorType.Temperature&&q.Value.HasValue) {
+                            } else if(q.SensorType==SensorType.Temperature&&q.Value.HasValue) {
                                 if(q.Name.IndexOf('#')>=0) {
                                     if(pCpu_temperature.ContainsKey(q.Name)) {
                                         pCpu_temperature[q.Name] = q.Value.Value;
@@ -318,7 +318,7 @@ namespace CydaTro {
                                     // beats the per-core average below.
                                     cpu_info["temperature"] = q.Value.Value;
                                 }
-                            } else if(q.SensorType==global::MIVEVOHardware.Hardware.SensorType.Load&&q.Value.HasValue) {
+                            } else if(q.SensorType==SensorType.Load&&q.Value.HasValue) {
                                 if(q.Name.IndexOf('#')>=0) {
                                     if(pCpu_load.ContainsKey(q.Name)) {
                                         pCpu_load[q.Name] = q.Value.Value;
@@ -328,7 +328,7 @@ namespace CydaTro {
                                 } else {
                                     cpu_info["load"] = q.Value.Value;
                                 }
-                            } else if(q.SensorType==global::MIVEVOHardware.Hardware.SensorType.Power&&q.Value.HasValue) {
+                            } else if(q.SensorType==SensorType.Power&&q.Value.HasValue) {
                                 if(q.Name.ToLower().IndexOf("package")>=0) {
                                     cpu_info["powers"] = q.Value.Value;
                                 }
@@ -434,10 +434,10 @@ namespace CydaTro {
                 List<Dictionary<string, object>> cpu_infos = new List<Dictionary<string, object>>();
                 Dictionary<string, object> cpu_info =null;
                 foreach(var e in computer.Hardware) {
-                    if(e.HardwareType!=global::MIVEVOHardware.Hardware.HardwareType.HDD) continue;
+                    if(e.HardwareType!=HardwareType.HDD) continue;
                     e.Update();
                     foreach(var q in e.Sensors) {
-                        if(q.SensorType==global::MIVEVOHardware.Hardware.SensorType.Load&&q.Value.HasValue) {
+                        if(q.SensorType==SensorType.Load&&q.Value.HasValue) {
                             cpu_info = null;
                             string hardName = q.Hardware.Name;
                             foreach(var name in cpu_infos) {
@@ -485,11 +485,11 @@ namespace CydaTro {
                 List<Dictionary<string, object>> fan_speed = new List<Dictionary<string, object>>();
                 Dictionary<string,object> speed = new Dictionary<string, object>();
                 foreach(var e in computer.Hardware) {
-                    if(e.HardwareType!=global::MIVEVOHardware.Hardware.HardwareType.Mainboard) continue;
+                    if(e.HardwareType!=HardwareType.Mainboard) continue;
                     foreach(var mb in e.SubHardware) {
                         mb.Update();
                         foreach(var sen in mb.Sensors) {
-                            if(sen.SensorType==global::MIVEVOHardware.Hardware.SensorType.Fan) {
+                            if(sen.SensorType==SensorType.Fan) {
                                 speed = new Dictionary<string, object>();
                                 speed.Add("name", sen.Name.Trim());
                                 speed.Add("speed", (sen.Value.Value));
@@ -509,7 +509,7 @@ namespace CydaTro {
             try {
                 Dictionary<string, object> info = new Dictionary<string, object>();
                 foreach(var e in computer.Hardware) {
-                    if(e.HardwareType!=global::MIVEVOHardware.Hardware.HardwareType.RAM) continue;
+                    if(e.HardwareType!=HardwareType.RAM) continue;
                     e.Update();
                     foreach(var i in e.Sensors) {
                         if(!i.Value.HasValue) continue;
@@ -527,18 +527,18 @@ namespace CydaTro {
         }
 
         //信息更新者
-        public class UpdateVisitor:global::MIVEVOHardware.Hardware.IVisitor {
-            public void VisitComputer(global::MIVEVOHardware.Hardware.IComputer computer) {
+        public class UpdateVisitor:IVisitor {
+            public void VisitComputer(IComputer computer) {
                 computer.Traverse(this);
             }
-            public void VisitHardware(global::MIVEVOHardware.Hardware.IHardware hardware) {
+            public void VisitHardware(IHardware hardware) {
                 // 更新属性
                 hardware.Update();
                 // 访问子属性
-                foreach(global::MIVEVOHardware.Hardware.IHardware subHardware in hardware.SubHardware) subHardware.Accept(this);
+                foreach(IHardware subHardware in hardware.SubHardware) subHardware.Accept(this);
             }
-            public void VisitParameter(global::MIVEVOHardware.Hardware.IParameter parameter) { }
-            public void VisitSensor(global::MIVEVOHardware.Hardware.ISensor sensor) { }
+            public void VisitParameter(IParameter parameter) { }
+            public void VisitSensor(ISensor sensor) { }
         }
     }
 }
