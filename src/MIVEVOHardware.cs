@@ -431,45 +431,45 @@ namespace CydaTro {
         /// </summary>
         public List<Dictionary<string, object>> GetDiskDriveRunInfo() {
             try {
-                List<Dictionary<string, object>> cpu_infos = new List<Dictionary<string, object>>();
-                Dictionary<string, object> cpu_info =null;
+                List<Dictionary<string, object>> disk_infos = new List<Dictionary<string, object>>();
+                Dictionary<string, object> disk_info =null;
                 foreach(var e in computer.Hardware) {
                     if(e.HardwareType!=HardwareType.HDD) continue;
                     e.Update();
                     foreach(var q in e.Sensors) {
                         if(q.SensorType==SensorType.Load&&q.Value.HasValue) {
-                            cpu_info = null;
+                            disk_info = null;
                             string hardName = q.Hardware.Name;
-                            foreach(var name in cpu_infos) {
-                                cpu_info = name;
-                                if(cpu_info["name"].ToString()==hardName) {
+                            foreach(var disk in disk_infos) {
+                                disk_info = disk;
+                                if(disk_info["name"].ToString()==hardName) {
                                     break;
                                 }
                                 // Reset so that finishing the search without a match leaves null
                                 // and creates a new entry.
-                                cpu_info = null;
+                                disk_info = null;
                             }
 
-                            if(cpu_info==null) {
-                                cpu_info = new Dictionary<string, object>();
-                                cpu_info.Add("name", hardName);
-                                cpu_infos.Add(cpu_info);
+                            if(disk_info==null) {
+                                disk_info = new Dictionary<string, object>();
+                                disk_info.Add("name", hardName);
+                                disk_infos.Add(disk_info);
                             }
 
-                            if(cpu_info.ContainsKey("load")) {
-                                cpu_info["load"] = q.Value.Value;
+                            if(disk_info.ContainsKey("load")) {
+                                disk_info["load"] = q.Value.Value;
                             } else {
-                                cpu_info.Add("load", q.Value.Value);
+                                disk_info.Add("load", q.Value.Value);
                             }
                         }
                     }
                 }
 
-                if(cpu_infos.Count==0) {
+                if(disk_infos.Count==0) {
                     return null;
                 }
 
-                return cpu_infos;
+                return disk_infos;
             } catch(Exception e) {
                 return null;
             }
