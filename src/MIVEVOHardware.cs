@@ -12,8 +12,7 @@ namespace CydaTro {
     public class MIVEVOHardware:Hardware {
         private Computer computer;
         /// <summary>
-        /// Passes null and 1048576 to the base constructor unchanged. Their meaning is set by the
-        /// base class.
+        /// Reads every network adapter (null) and gives their rates in MB/s (1048576 bytes).
         /// </summary>
         public MIVEVOHardware():base(null, 1048576) {
         }
